@@ -72,9 +72,9 @@ namespace KNmPliduBD
         //INTERFAZ DATASNAP
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            // Applies a delta through the provider. A communication or timeout failure triggers
-            // one reconnect and one retry. A second failure in the retry is not caught here and
-            // reaches COM as it is.
+            // Applies a delta through the provider. A communication failure triggers one reconnect
+            // and one retry, a timeout only the reconnect. A second failure in the retry is not
+            // caught here and reaches COM as it is.
             object na;
             try
             {
@@ -101,13 +101,13 @@ namespace KNmPliduBD
                     return DBNull.Value;
                 return na;
             }
-            catch (TimeoutException)
+            catch (TimeoutException anyEx)
             {
+                // The server may have applied the delta before the reply timed out, so it is not
+                // resent after reconnecting. The timeout is reported as the inactivity message.
                 InicializaServer();
-                na = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (na == null)
-                    return DBNull.Value;
-                return na;
+                COMException newEx = new COMException(anyEx.GetType().FullName + Message);
+                throw newEx;
             }
             catch (Exception anyEx)
             {
@@ -335,13 +335,15 @@ namespace KNmPliduBD
 
         /// <summary>
         /// Stores the endpoint values before building the channel, so a later reconnect uses the
-        /// same ones. Calling this again replaces com without closing the previous channel.
+        /// same ones. Calling this again aborts the previous channel before replacing com.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPliduWCF>(valueA, valueB).Channel;
         }
         /// <summary>
@@ -582,9 +584,9 @@ namespace KNmPliduBD
         }
 
         /// <summary>
-        /// EjecutarSQL reconnects once on a communication failure or a timeout and resends the same
-        /// statement. A statement that reached the server before the link dropped may therefore run
-        /// twice.
+        /// EjecutarSQL reconnects once on a communication failure or a timeout. After a communication
+        /// failure it resends the same statement. After a timeout it reports the inactivity message
+        /// and does not resend, because the server may already have run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -610,14 +612,11 @@ namespace KNmPliduBD
                 pDataOUT = parmsOUT;
                 return ret;
             }
-            catch (TimeoutException)
+            catch (TimeoutException anyEx)
             {
                 InicializaServer();
-                object[] parms = (object[])pDataIN;
-                object[] parmsOUT;
-                int ret = com.EjecutarSQL(parms, out parmsOUT, out pStError);
-                pDataOUT = parmsOUT;
-                return ret;
+                COMException newEx = new COMException(anyEx.GetType().FullName + "  " + Message);
+                throw newEx;
             }
             catch (Exception anyEx)
             {

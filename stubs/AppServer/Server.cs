@@ -36,6 +36,11 @@ namespace AppServer
             Task.Run(Accept);
         }
 
+        /// <summary>
+        /// How long each reply waits after its operation has run; a test sets it to make a reply late.
+        /// </summary>
+        public static TimeSpan ReplyDelay { get; set; }
+
         public int Port
         {
             get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
@@ -160,6 +165,7 @@ namespace AppServer
                 if (method.Name != "ProgramLogin" && !service.LoggedIn)
                     throw new FaultException("Sesión no iniciada");
                 result = method.Invoke(service, args);
+                Thread.Sleep(ReplyDelay);
             }
             catch (Exception ex) when ((ex.InnerException ?? ex) is FaultException)
             {

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using AppServer;
 using KNmPliduBD;
@@ -33,6 +35,17 @@ namespace KNmPliduBD.Tests
             return (object[])appServer.AS_GetRecords(provider, -1, out recsOut, 0, "", ref parameters, ref ownerData);
         }
 
+        /// <summary>
+        /// Makes the server's next replies come after the client's operation timeout, which is cut
+        /// to a second on the client's channel.
+        /// </summary>
+        static void RepliesLate(KNmPlidu client)
+        {
+            object channel = typeof(KNmPlidu).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+            Server.ReplyDelay = TimeSpan.FromSeconds(2);
+        }
+
         [Fact]
         public void Login()
         {
@@ -64,6 +77,11 @@ namespace KNmPliduBD.Tests
             Assert.Contains("Clientes", ((string)appServer.AS_GetProviderNames()).Split(','));
 
             Assert.Contains("Nadie", Assert.Throws<COMException>(() => Rows(appServer, "Nadie", out recsOut)).Message);
+
+            RepliesLate((KNmPlidu)appServer);
+            Assert.Throws<COMException>(() => appServer.AS_ApplyUpdates("Tarde", delta, 0, out errorCount, ref ownerData));
+            Server.ReplyDelay = TimeSpan.Zero;
+            Assert.Equal(delta, Rows(appServer, "Tarde", out recsOut));
         }
 
         [Fact]
@@ -113,6 +131,11 @@ namespace KNmPliduBD.Tests
             Assert.Equal(2, client.GenerarRMT(data));
             client.AsignaEmpresa(new object[] { "E1" });
             client.ActualizarSalidas("PRG");
+
+            RepliesLate(client);
+            Assert.Throws<COMException>(() => client.EjecutarSQL(data, out dataOut, out error));
+            Server.ReplyDelay = TimeSpan.Zero;
+            Assert.Equal(0, client.EjecutarSQL(data, out dataOut, out error));
         }
 
         [Fact]
