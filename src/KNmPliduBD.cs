@@ -10,7 +10,7 @@ namespace KNmPliduBD
     [ComVisible(true)]
     public interface IKNmPlidu
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -51,8 +51,8 @@ namespace KNmPliduBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         #endregion
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace KNmPliduBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // This passes the g_data_in saved by the last ProgramLogin. If ProgramLogin never ran,
             // it passes null, and the cast inside ProgramLogin then yields a null array.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -337,14 +337,14 @@ namespace KNmPliduBD
         /// Stores the endpoint values before building the channel, so a later reconnect uses the
         /// same ones. Calling this again aborts the previous channel before replacing com.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPliduWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPliduWCF>(host, port).Channel;
         }
         /// <summary>
         /// Saves the login input first, even if the call then fails, so a reconnect replays the
