@@ -75,15 +75,15 @@ namespace KNmPliduBD
             // Applies a delta through the provider. A communication failure triggers one reconnect
             // and one retry, a timeout only the reconnect. A second failure in the retry is not
             // caught here and reaches COM as it is.
-            object na;
+            object result;
             try
             {
-                na = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is turned into DBNull so the COM caller receives a null variant
                 // instead of an empty one.
-                if (na == null)
+                if (result == null)
                     return DBNull.Value;
-                return na;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -96,10 +96,10 @@ namespace KNmPliduBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                na = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (na == null)
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                     return DBNull.Value;
-                return na;
+                return result;
             }
             catch (TimeoutException anyEx)
             {
@@ -131,23 +131,23 @@ namespace KNmPliduBD
             // sent as DBNull.
             if (Params is DBNull)
                 Params = "";
-            object[] Params1;
+            object[] parms;
             if ((Params is object[]) && !(Params is DBNull))
-                Params1 = (object[])Params;
+                parms = (object[])Params;
             else
             {
-                Params1 = new object[1];
-                Params1[0] = Params;
+                parms = new object[1];
+                parms[0] = Params;
             }
 
-            object o;
+            object result;
             try
             {
-                o = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params1, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
                 // Params is reset to "" after every successful call. The caller never gets back
                 // the array the service may have changed through ref.
                 Params = "";
-                return o;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -157,16 +157,16 @@ namespace KNmPliduBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                o = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params1, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
                 Params = "";
-                return o;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                o = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params1, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
                 Params = "";
-                return o;
+                return result;
             }
             catch (Exception anyEx)
             {
@@ -180,19 +180,19 @@ namespace KNmPliduBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] data1;
+            object[] parms;
             if (!(Data is DBNull))
-                data1 = (object[])Data;
+                parms = (object[])Data;
             else
             {
                 // DBNull is sent as a one-element array holding "", because the contract takes
                 // object[].
-                data1 = new object[1];
-                data1[0] = "";
+                parms = new object[1];
+                parms[0] = "";
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, data1);
+                return com.AS_DataRequest(ProviderName, parms);
             }
             catch (FaultException ex)
             {
@@ -204,7 +204,7 @@ namespace KNmPliduBD
                 // Only a communication failure reconnects here. A timeout is reported as the
                 // inactivity message instead, so the user is asked to log in again.
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, data1);
+                return com.AS_DataRequest(ProviderName, parms);
             }
             catch (TimeoutException anyEx)
             {
@@ -358,9 +358,9 @@ namespace KNmPliduBD
                 // p_data_in must be an object[] or null. Anything else makes the cast throw, and
                 // the general handler reports it.
                 object[] parms = (object[])p_data_in;
-                object[] parms1;
-                int ret = com.ProgramLogin(parms, out parms1, out p_txtError);
-                p_data_out = parms1;
+                object[] parmsOUT;
+                int ret = com.ProgramLogin(parms, out parmsOUT, out p_txtError);
+                p_data_out = parmsOUT;
                 return ret;
             }
             catch (FaultException ex)
@@ -409,9 +409,9 @@ namespace KNmPliduBD
             try
             {
 
-                object[] parms1;
-                int ret = com.Generic(parms, out parms1);
-                pDataOUT = parms1;
+                object[] parmsOUT;
+                int ret = com.Generic(parms, out parmsOUT);
+                pDataOUT = parmsOUT;
                 return ret;
             }
             catch (FaultException ex)
