@@ -529,8 +529,7 @@ namespace KNmPliduBD
             try
             {
                 object[] parms = (object[])pDataIN;
-                int ret = com.GenerarRMT(parms);
-                return ret;
+                return com.GenerarRMT(parms);
             }
             catch (FaultException ex)
             {
