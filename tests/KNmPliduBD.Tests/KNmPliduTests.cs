@@ -11,9 +11,9 @@ using Xunit;
 namespace KNmPliduBD.Tests
 {
     /// <summary>
-    /// Each job of KNmPlidu as a desktop client calls it, against the stand-in server of stubs/AppServer.
+    /// KNmPlidu's operations as a desktop client calls them, against the stand-in server of stubs/AppServer.
     /// </summary>
-    public class JobTests
+    public class KNmPliduTests
     {
         static readonly Server Plain = new Server(0, 0);
         static readonly Server Idle = new Server(0, 1);
